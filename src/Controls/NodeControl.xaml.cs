@@ -1,0 +1,27 @@
+using System.Collections.ObjectModel;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LaunchPad.Core.Controls
+{
+    /// <summary>
+    /// Interaction logic for NodeControl.xaml
+    /// </summary>
+    public partial class NodeControl : UserControl
+    {
+        public NodeControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Expects effectsDataGrid.ItemsSource to be a Collection&lt;EffectTrack&gt;. The new track
+        /// starts with a DefaultProduct.
+        /// </summary>
+        private void addButton_Click(object sender, RoutedEventArgs e)
+        {
+            var track = effectsDataGrid.ItemsSource as Collection<EffectTrack>;
+            track.Add(new EffectTrack());
+        }
+    }
+}

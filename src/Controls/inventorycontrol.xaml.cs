@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace LaunchPad.Core.Controls
+{
+	public partial class InventoryControl : UserControl
+	{
+		public InventoryControl()
+		{
+			this.InitializeComponent();
+		}
+
+		private void InventoryListViewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		{			
+		}
+
+		private void InventoryListViewMouseMove(object sender, MouseEventArgs e)
+		{			
+		}
+	}
+}
