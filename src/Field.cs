@@ -25,6 +25,7 @@ namespace LaunchPad.Core
             Inventory = new ObservableCollection<ProductInfo>();
             _tracks.CollectionChanged += TracksCollectionChanged;
             ProductFactory.Instance.PropertyChanged += ProductFactoryPropertyChanged;
+            ProductFactory.Products.CollectionChanged += ProductsCollectionChanged;
             XBeeIO.Instance.NodeDiscoveryStarting += InstanceNodeDiscoveryStarting;
             XBeeIO.Instance.NodeDiscovered += InstanceNodeDiscovered;
             XBeeIO.Instance.NodeDiscoveryComplete += InstanceNodeDiscoveryComplete;
@@ -233,16 +234,17 @@ namespace LaunchPad.Core
                 Inventory.Remove(removable);
                 }
 
+            // New lines are added first, so they get their InShow in the loop below.
+            foreach (ProductInfo delta in deltasToBeProcessed)
+                {
+                Inventory.Add(delta);
+                }
+
             foreach (ProductInfo product in Inventory)
                 {
                 ProductInfo delta = showInventory.FirstOrDefault(p => p.Equals(product));
                 // Products that no show track uses get 0.
                 product.InShow = delta != null ? delta.InShow : 0;
-                }
-
-            foreach (ProductInfo delta in deltasToBeProcessed)
-                {
-                Inventory.Add(delta);
                 }
             }
 

@@ -119,17 +119,18 @@ namespace LaunchPad.Core {
 
         #region Equals
         /// <summary>
-        /// Matches on Product by ==. other must be non-null.
+        /// Matches on Product by Product.Equals (its Id), as the hash does, so a line matches
+        /// the same product loaded again. other must be non-null.
         /// </summary>
         public bool Equals(ProductInfo other) {
-            return (Product == other.Product);
+            return Equals(Product, other.Product);
         }
         #endregion
 
         #region Overrides
         public override bool Equals(object obj) {
             return (obj is ProductInfo)
-                && (Product == (obj as ProductInfo).Product);
+                && Equals(Product, (obj as ProductInfo).Product);
         }
 
         public override int GetHashCode() {

@@ -212,9 +212,9 @@ namespace LaunchPad.Core
 			// object's dispatcher thread.
 			if (response.Value != null && response.Value.Length > 0) {
 				NodeDiscover nodeDiscover = NodeDiscover.Parse( response );
-				Dispatcher.BeginInvoke( new NodeDiscoveredDelegate( OnNodeDiscovered ), nodeDiscover );
+				Dispatcher.BeginInvoke( DispatcherPriority.Normal, new NodeDiscoveredDelegate( OnNodeDiscovered ), nodeDiscover );
 			} else {
-				Dispatcher.BeginInvoke( new NodeDiscoveryCompleteDelegate(OnNodeDiscoveryComplete) );
+				Dispatcher.BeginInvoke( DispatcherPriority.Normal, new NodeDiscoveryCompleteDelegate(OnNodeDiscoveryComplete) );
 			}
 		}
 

@@ -8,8 +8,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using LaunchPad.Core.Graphics;
-using LaunchPad.Core.Interfaces;
 using LaunchPad.Core.Maths;
 using NotifyCollectionChangedEventArgs = System.Collections.Specialized.NotifyCollectionChangedEventArgs;
 using Rectangle = System.Windows.Shapes.Rectangle;

@@ -10,8 +10,6 @@ namespace LaunchPad.Core.Controls.Tracks
   using System.Windows.Controls;
   using System.Windows.Data;
 
-  using LaunchPad.Core.Commands;
-
   /// <summary>
   /// Interaction logic for EffectSliderControl.xaml
   /// </summary>

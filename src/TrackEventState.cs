@@ -1,0 +1,7 @@
+namespace LaunchPad.Core
+{
+    public enum TrackEventState
+    {
+        Waiting
+    }
+}
