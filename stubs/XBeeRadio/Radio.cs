@@ -53,11 +53,6 @@ namespace XBeeRadio
         /// The bridge's eight GPIO outputs, GPIO0 on bit 0.
         /// </summary>
         public byte Outputs { get; internal set; }
-
-        /// <summary>
-        /// How many AC (apply changes) commands the node took.
-        /// </summary>
-        public int AppliedChanges { get; internal set; }
     }
 
     public class Radio
@@ -186,7 +181,6 @@ namespace XBeeRadio
                 }
                 else if (command == "AC")
                 {
-                    node.AppliedChanges++;
                     Report(node, "changes applied");
                 }
             }

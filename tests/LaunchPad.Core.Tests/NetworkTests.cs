@@ -37,6 +37,22 @@ namespace LaunchPad.Core.Tests
             }
         }
 
+        /// <summary>
+        /// Runs the test on a new field whose nodes were discovered on a new stand-in network.
+        /// </summary>
+        private static void OnDiscoveredField(Action<StandIn, Field> test)
+        {
+            DispatcherThread.Run(() =>
+            {
+                using (StandIn network = StartNetwork())
+                {
+                    var field = new Field();
+                    Discover(field);
+                    test(network, field);
+                }
+            });
+        }
+
         private static Node NodeOf(Field field, ulong serial)
         {
             return field.Nodes.Single(n => n.SerialNumber.Value == serial);
@@ -89,125 +105,100 @@ namespace LaunchPad.Core.Tests
         [Fact]
         public void FiringAnEffectSwitchesItsOutputAndTheStatusSetsTheConnection()
         {
-            DispatcherThread.Run(() =>
+            OnDiscoveredField((network, field) =>
             {
-                using (StandIn network = StartNetwork())
-                {
-                    var field = new Field();
-                    Discover(field);
-                    Node alpha = NodeOf(field, AlphaSerial);
-                    var track = new EffectTrack { Port = EffectPort.P2 };
-                    field.Tracks.Add(track);
-                    alpha.Effects.Add(track);
-                    alpha.ConnectionState = ConnectionState.Updating;
+                Node alpha = NodeOf(field, AlphaSerial);
+                var track = new EffectTrack { Port = EffectPort.P2 };
+                field.Tracks.Add(track);
+                alpha.Effects.Add(track);
+                alpha.ConnectionState = ConnectionState.Updating;
 
-                    track.IsHot = true;
-                    DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x04);
-                    Assert.Equal(0xAA, network["Alpha"].PortConf1);
-                    Assert.Equal(0xAA, network["Alpha"].PortConf2);
-                    DispatcherThread.PumpUntil(() => alpha.ConnectionState == ConnectionState.Connected);
+                track.IsHot = true;
+                DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x04);
+                Assert.Equal(0xAA, network["Alpha"].PortConf1);
+                Assert.Equal(0xAA, network["Alpha"].PortConf2);
+                DispatcherThread.PumpUntil(() => alpha.ConnectionState == ConnectionState.Connected);
 
-                    track.Port = EffectPort.P5;
-                    DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x20);
+                track.Port = EffectPort.P5;
+                DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x20);
 
-                    track.IsHot = false;
-                    DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x00);
-                    Assert.Contains("Alpha: outputs 00100000", network.Lines);
+                track.IsHot = false;
+                DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x00);
+                Assert.Contains("Alpha: outputs 00100000", network.Lines);
 
-                    var unknown = new Node { Name = "Unknown", SerialNumber = new XBeeAddress64(0x42), ShortAddress = new XBeeAddress16(0x42) };
-                    unknown.ConnectionState = ConnectionState.Connected;
-                    unknown.SetEffectState(EffectPort.P0, true);
-                    DispatcherThread.PumpUntil(() => unknown.ConnectionState == ConnectionState.Disconnected);
-                }
+                var unknown = new Node { Name = "Unknown", SerialNumber = new XBeeAddress64(0x42), ShortAddress = new XBeeAddress16(0x42) };
+                unknown.ConnectionState = ConnectionState.Connected;
+                unknown.SetEffectState(EffectPort.P0, true);
+                DispatcherThread.PumpUntil(() => unknown.ConnectionState == ConnectionState.Disconnected);
             });
         }
 
         [Fact]
         public void ArmingSetsEachNodesArmPinAndTheNodeReportsArmed()
         {
-            DispatcherThread.Run(() =>
+            OnDiscoveredField((network, field) =>
             {
-                using (StandIn network = StartNetwork())
-                {
-                    var field = new Field();
-                    Discover(field);
+                field.IsArmed = true;
+                DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
+                Assert.All(field.Nodes, node => Assert.Equal(ConnectionState.Armed, node.ConnectionState));
 
-                    field.IsArmed = true;
-                    DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
-                    Assert.All(field.Nodes, node => Assert.Equal(ConnectionState.Armed, node.ConnectionState));
-
-                    field.IsArmed = false;
-                    DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Default));
-                    Assert.All(field.Nodes, node => Assert.Equal(ConnectionState.Connected, node.ConnectionState));
-                }
+                field.IsArmed = false;
+                DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Default));
+                Assert.All(field.Nodes, node => Assert.Equal(ConnectionState.Connected, node.ConnectionState));
             });
         }
 
         [Fact]
         public void SelectingANodeLightsItsIdentityPin()
         {
-            DispatcherThread.Run(() =>
+            OnDiscoveredField((network, field) =>
             {
-                using (StandIn network = StartNetwork())
-                {
-                    var field = new Field();
-                    Discover(field);
-                    RadioNode bravo = network["Bravo"];
+                RadioNode bravo = network["Bravo"];
 
-                    NodeOf(field, BravoSerial).IsSelected = true;
-                    DispatcherThread.PumpUntil(() => bravo.PinModes[(int)AuxPort.Identity] == (byte)DIOnMode.Pullup);
-                    Assert.Equal(0, network["Alpha"].PinModes[(int)AuxPort.Identity]);
+                NodeOf(field, BravoSerial).IsSelected = true;
+                DispatcherThread.PumpUntil(() => bravo.PinModes[(int)AuxPort.Identity] == (byte)DIOnMode.Pullup);
+                Assert.Equal(0, network["Alpha"].PinModes[(int)AuxPort.Identity]);
 
-                    NodeOf(field, BravoSerial).IsSelected = false;
-                    DispatcherThread.PumpUntil(() => bravo.PinModes[(int)AuxPort.Identity] == (byte)DIOnMode.Default);
-                }
+                NodeOf(field, BravoSerial).IsSelected = false;
+                DispatcherThread.PumpUntil(() => bravo.PinModes[(int)AuxPort.Identity] == (byte)DIOnMode.Default);
             });
         }
 
         [Fact]
         public void RenamingANodeSendsTheNameAndAppliesIt()
         {
-            DispatcherThread.Run(() =>
+            OnDiscoveredField((network, field) =>
             {
-                using (StandIn network = StartNetwork())
-                {
-                    var field = new Field();
-                    Discover(field);
-                    RadioNode alpha = network["Alpha"];
-                    int applied = alpha.AppliedChanges;
+                RadioNode alpha = network["Alpha"];
 
-                    NodeOf(field, AlphaSerial).Name = "  Rocket ";
-                    DispatcherThread.PumpUntil(() => alpha.AppliedChanges == applied + 1);
-                    Assert.Equal("Rocket", alpha.Name);
-                    Assert.Equal(new[] { "Alpha: name Rocket", "Rocket: changes applied" }, network.Lines.Skip(network.Lines.Count - 2));
-                }
+                NodeOf(field, AlphaSerial).Name = "  Rocket ";
+                DispatcherThread.PumpUntil(() => network.Lines.Contains("Rocket: changes applied"));
+                Assert.Equal("Rocket", alpha.Name);
+                var lines = network.Lines;
+                Assert.Contains("Alpha: name Rocket", lines);
+                Assert.Equal(lines.IndexOf("Alpha: name Rocket") + 1, lines.IndexOf("Rocket: changes applied"));
             });
         }
 
         [Fact]
         public void InitializeDisarmsSetsUpPortsAndCyclesAllOutputsOnConnectedNodes()
         {
-            DispatcherThread.Run(() =>
+            OnDiscoveredField((network, field) =>
             {
-                using (StandIn network = StartNetwork())
+                field.IsArmed = true;
+                DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
+
+                field.Initialize();
+
+                foreach (string name in new[] { "Alpha", "Bravo" })
                 {
-                    var field = new Field();
-                    Discover(field);
-                    field.IsArmed = true;
-                    DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
-
-                    field.Initialize();
-
-                    foreach (string name in new[] { "Alpha", "Bravo" })
-                    {
-                        RadioNode node = network[name];
-                        DispatcherThread.PumpUntil(() => network.Lines.Contains(name + ": outputs 00000000"));
-                        var lines = network.Lines.Where(l => l.StartsWith(name + ": ")).ToList();
-                        Assert.True(lines.IndexOf(name + ": outputs 11111111") < lines.IndexOf(name + ": outputs 00000000"));
-                        Assert.Equal(0xAA, node.PortConf1);
-                        Assert.Equal(0xAA, node.PortConf2);
-                        Assert.Equal((byte)DIOnMode.Default, node.PinModes[(int)AuxPort.Arm]);
-                    }
+                    RadioNode node = network[name];
+                    DispatcherThread.PumpUntil(() => network.Lines.Contains(name + ": outputs 00000000"));
+                    var lines = network.Lines.Where(l => l.StartsWith(name + ": ")).ToList();
+                    Assert.InRange(lines.IndexOf(name + ": outputs 11111111"), 0, lines.IndexOf(name + ": outputs 00000000") - 1);
+                    Assert.Equal(0xAA, node.PortConf1);
+                    Assert.Equal(0xAA, node.PortConf2);
+                    Assert.Equal((byte)DIOnMode.Default, node.PinModes[(int)AuxPort.Arm]);
                 }
             });
         }
