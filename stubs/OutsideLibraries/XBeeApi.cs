@@ -224,13 +224,6 @@ namespace MFToolkit.Net.XBee
     /// </summary>
     public class XBeeResponse
     {
-        protected XBeeResponse(byte[] frameData)
-        {
-            ApiID = frameData[0];
-        }
-
-        public byte ApiID { get; private set; }
-
         internal static XBeeResponse Parse(byte[] frameData)
         {
             switch (frameData[0])
@@ -242,7 +235,7 @@ namespace MFToolkit.Net.XBee
                 case 0x89:
                     return new TxStatusResponse(frameData);
                 default:
-                    return new XBeeResponse(frameData);
+                    return new XBeeResponse();
             }
         }
     }
@@ -263,7 +256,6 @@ namespace MFToolkit.Net.XBee
     public class AtCommandResponse : XBeeResponse, IAtCommandResponse
     {
         internal AtCommandResponse(byte[] frameData, int commandOffset)
-            : base(frameData)
         {
             FrameID = frameData[1];
             Command = Encoding.ASCII.GetString(frameData, commandOffset, 2);
@@ -292,7 +284,6 @@ namespace MFToolkit.Net.XBee
     public class TxStatusResponse : XBeeResponse
     {
         internal TxStatusResponse(byte[] frameData)
-            : base(frameData)
         {
             FrameID = frameData[1];
             Status = (TxStatusType)frameData[2];
