@@ -165,7 +165,7 @@ namespace LaunchPad.Core
         [XmlAttribute]
         public string NodeId
         {
-            get { return (_node != null) ? (_node.SerialNumber.Value.ToString()) : _nodeId; }
+            get { return (_node != null && _node.SerialNumber != null) ? (_node.SerialNumber.Value.ToString()) : _nodeId; }
             set
             {
                 if (_nodeId != value)
@@ -176,7 +176,7 @@ namespace LaunchPad.Core
                     // Otherwise the id is kept as-is.
                     if (Field != null)
                     {
-                        var node = Field.Nodes.FirstOrDefault(n => n.SerialNumber.Value.ToString() == value);
+                        var node = Field.Nodes.FirstOrDefault(n => n.SerialNumber != null && n.SerialNumber.Value.ToString() == value);
                         if (node != null && node != this._node)
                             this.Node = node;
                     }
@@ -202,8 +202,9 @@ namespace LaunchPad.Core
                 {
                     _node = value;
 
-                    // Keeps _nodeId in step so NodeId reports the same serial as the node.
-                    _nodeId = (_node != null) ? _node.SerialNumber.Value.ToString() : null;
+                    // Keeps _nodeId in step so NodeId reports the same serial as the node. A node
+                    // added by hand has no serial until a discovery reports it, and so no NodeId.
+                    _nodeId = (_node != null && _node.SerialNumber != null) ? _node.SerialNumber.Value.ToString() : null;
                     
                     // Address, Description and IsAssigned are all derived from Node, so bindings
                     // are refreshed too.

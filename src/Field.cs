@@ -167,7 +167,7 @@ namespace LaunchPad.Core
                 String nodeId = effect.NodeId;
                 // NodeId is stored as text, so the node's 64-bit serial is compared in its string
                 // form.
-                var node = Nodes.FirstOrDefault(n => (n.SerialNumber.Value.ToString() == nodeId));
+                var node = Nodes.FirstOrDefault(n => n.SerialNumber != null && (n.SerialNumber.Value.ToString() == nodeId));
                 if (node != null)
                     {
                     effect.Node = node;

@@ -1,6 +1,8 @@
 namespace LaunchPad.Core {
     using System;
     using System.ComponentModel;
+    using System.Xml;
+    using System.Xml.Serialization;
     using LaunchPad.Core.Maths;
 
     /// <summary>
@@ -48,6 +50,10 @@ namespace LaunchPad.Core {
             }
         }
 
+        /// <summary>
+        /// XmlSerializer writes a TimeSpan empty, so ApexXml carries it as an xs:duration string.
+        /// </summary>
+        [XmlIgnore]
         public TimeSpan Apex {
             get {
                 return _apex;
@@ -60,6 +66,16 @@ namespace LaunchPad.Core {
                     // setter does the same.
                     OnPropertyChanged("AdjustedApex");
                 }
+            }
+        }
+
+        [XmlAttribute("Apex", DataType = "duration")]
+        public string ApexXml {
+            get {
+                return XmlConvert.ToString(Apex);
+            }
+            set {
+                Apex = XmlConvert.ToTimeSpan(value);
             }
         }
 

@@ -287,11 +287,12 @@ namespace LaunchPad.Core
         /// Effects are rebuilt from the stored references, matched by Id, in the order of
         /// availableEffects. Items passed to the new collection's constructor raise no
         /// CollectionChanged, so Node is set in the loop instead. The same applies to port
-        /// deconfliction and the property handler.
+        /// deconfliction and the property handler. A node with no stored references (its effects
+        /// were added live) keeps its Effects.
         /// </summary>
         public void UpdateEffects(IEnumerable<EffectTrack> availableEffects)
             {
-            if (_effectReferences != null)
+            if (_effectReferences != null && _effectReferences.Count > 0)
                 {
                 var newEffects = availableEffects.Join(_effectReferences, effect => effect.Id, effectRef => effectRef.Id,
                                                        (effect, effectRef) => effect);

@@ -42,5 +42,17 @@ namespace LaunchPad.Core
 
             base.InsertItem(sorted, item);
         }
+
+        /// <summary>
+        /// A clear is reported as the removal of each event, since a Reset carries no OldItems and
+        /// listeners would not see the events go.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            while (Count > 0)
+            {
+                RemoveAt(Count - 1);
+            }
+        }
     }
 }

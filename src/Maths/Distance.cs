@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace LaunchPad.Core.Maths
@@ -6,6 +8,7 @@ namespace LaunchPad.Core.Maths
     /// <summary>
     /// A distance in metres, with the time sound takes to cover it.
     /// </summary>
+    [TypeConverter(typeof(DistanceConverter))]
     public struct Distance : IEquatable<Distance>
     {
         /// <summary>
@@ -63,6 +66,43 @@ namespace LaunchPad.Core.Maths
         public override string ToString()
         {
             return String.Format("{0} m", Meters);
+        }
+    }
+
+    /// <summary>
+    /// Reads a number of metres, with or without the " m" that Distance.ToString writes, and
+    /// writes that form; a typed distance in a data grid goes through it.
+    /// </summary>
+    public class DistanceConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(string) || base.CanConvertFrom(context, sourceType);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, CultureInfo culture, object value)
+        {
+            var text = value as string;
+            if (text == null)
+            {
+                return base.ConvertFrom(context, culture, value);
+            }
+
+            text = text.Trim();
+            if (text.EndsWith("m"))
+            {
+                text = text.Remove(text.Length - 1);
+            }
+            return Distance.FromMeters(Double.Parse(text, NumberStyles.Float, culture));
+        }
+
+        public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)
+        {
+            if (destinationType == typeof(string) && value is Distance)
+            {
+                return String.Format(culture, "{0} m", ((Distance)value).Meters);
+            }
+            return base.ConvertTo(context, culture, value, destinationType);
         }
     }
 }

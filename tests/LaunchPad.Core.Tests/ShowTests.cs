@@ -88,17 +88,22 @@ namespace LaunchPad.Core.Tests
                 var field = new Field();
                 var alpha = new Node { Name = "Alpha", SerialNumber = new XBeeAddress64(0x0013A20040A1B201), ShortAddress = new XBeeAddress16(0x1001) };
                 var bravo = new Node { Name = "Bravo", SerialNumber = new XBeeAddress64(0x0013A20040A1B202), ShortAddress = new XBeeAddress16(0x1002) };
+                var byHand = new Node { Name = "By hand" };
                 field.Nodes.Add(alpha);
                 field.Nodes.Add(bravo);
-                EffectTrack first = comet.CreateEffect(), second = mine.CreateEffect();
+                field.Nodes.Add(byHand);
+                EffectTrack first = comet.CreateEffect(), second = mine.CreateEffect(), third = comet.CreateEffect();
                 first.AddEvent(TimeSpan.FromSeconds(20));
                 first.AddEvent(TimeSpan.FromSeconds(10));
                 second.AddEvent(TimeSpan.FromSeconds(5));
                 second.Port = EffectPort.P3;
                 field.Tracks.Add(first);
                 field.Tracks.Add(second);
+                field.Tracks.Add(third);
                 alpha.Effects.Add(first);
                 bravo.Effects.Add(second);
+                byHand.Effects.Add(third);
+                field.Reset();
                 field.Inventory.Single(i => i.Product == comet).Total = 12;
 
                 string library = Write(ProductFactory.Products);
@@ -109,8 +114,8 @@ namespace LaunchPad.Core.Tests
 
                 Assert.Contains(new DefaultProduct(), ProductFactory.Products);
                 var tracks = loaded.Tracks.Cast<EffectTrack>().ToList();
-                Assert.Equal(new[] { first.Id, second.Id }, tracks.Select(t => t.Id));
-                Assert.Equal(new[] { comet, mine }, tracks.Select(t => t.Product));
+                Assert.Equal(new[] { first.Id, second.Id, third.Id }, tracks.Select(t => t.Id));
+                Assert.Equal(new[] { comet, mine, comet }, tracks.Select(t => t.Product));
                 Assert.All(tracks, t => Assert.Contains(t.Product, ProductFactory.Products));
                 Assert.Equal(new[] { 10.0, 20 }, tracks[0].Timeline.Select(e => e.Time.TotalSeconds));
                 Assert.All(tracks[0].Timeline, e => Assert.Equal(TimeSpan.FromSeconds(1.5), e.LeadIn));
@@ -123,6 +128,9 @@ namespace LaunchPad.Core.Tests
                 Assert.Equal(new[] { tracks[0] }, loadedAlpha.Effects);
                 Assert.Same(loadedAlpha, tracks[0].Node);
                 Assert.Same(loaded.Nodes.Single(n => n.Name == "Bravo"), tracks[1].Node);
+                Node loadedByHand = loaded.Nodes.Single(n => n.Name == "By hand");
+                Assert.Equal(new[] { tracks[2] }, loadedByHand.Effects);
+                Assert.Same(loadedByHand, tracks[2].Node);
                 Assert.Equal(12, loaded.Inventory.Single(i => i.Product.Equals(comet)).Total);
                 Assert.Equal(2, loaded.Inventory.Count(i => i.Product.Equals(comet) || i.Product.Equals(mine)));
             });

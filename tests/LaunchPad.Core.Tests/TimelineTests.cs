@@ -24,6 +24,11 @@ namespace LaunchPad.Core.Tests
 
             product.LeadIn = TimeSpan.FromSeconds(3);
             Assert.All(track.Timeline, e => Assert.Equal(TimeSpan.FromSeconds(3), e.LeadIn));
+
+            var events = track.Timeline.Cast<EffectTrackEvent>().ToList();
+            track.Timeline.Clear();
+            Assert.Empty(track.Timeline);
+            Assert.All(events, e => Assert.Null(e.Effect));
         }
     }
 }
