@@ -31,7 +31,8 @@ namespace LaunchPad.Core.Controls
         /// </summary>
         void NetworkControlUnloaded(object sender, RoutedEventArgs e)
         {
-            _nodeDialogs.ForEach(dialog => dialog.Close());
+            // Over a copy, since each Close removes its dialog from the list (DialogClosed).
+            _nodeDialogs.ToList().ForEach(dialog => dialog.Close());
         }
 
         void DiscoverButtonClick(object sender, RoutedEventArgs e)

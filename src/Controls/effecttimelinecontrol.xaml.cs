@@ -9,6 +9,15 @@ namespace LaunchPad.Core.Controls
 			this.InitializeComponent();
 		}
 
+		/// <summary>
+		/// The grid would make the collection's item type, a TrackEvent; a track's events are
+		/// EffectTrackEvents.
+		/// </summary>
+		private void TimelineDataGridAddingNewItem(object sender, AddingNewItemEventArgs e)
+		{
+			e.NewItem = new EffectTrackEvent();
+		}
+
 		private void TimelineDataGridInitializingNewItem(object sender, System.Windows.Controls.InitializingNewItemEventArgs e)
 		{
 			var timelineEvent = e.NewItem as EffectTrackEvent;

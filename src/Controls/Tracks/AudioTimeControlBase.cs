@@ -15,7 +15,8 @@ namespace LaunchPad.Core.Controls.Tracks
         #region constructors
         public AudioTimeControlBase()
         {
-            TimePositionConverter = new TimePositionConverter();
+            // Starts at the default zoom, since OnZoomFactorChanged runs only when it changes.
+            TimePositionConverter = new TimePositionConverter(null, ZoomFactor);
         }
 
         #endregion

@@ -183,11 +183,24 @@ namespace LaunchPad.Core.Controls.Tracks
     {
       // The track determines the time-to-pixel scale, so every cue's spans are recomputed.
       this.UpdateCueControls();
+      this.InvalidateMeasure();
     }
 
     protected override void OnZoomFactorChanged(DependencyPropertyChangedEventArgs e)
     {
       this.UpdateCueControls();
+      this.InvalidateMeasure();
+    }
+
+    /// <summary>
+    /// A Canvas reports zero desired size, so the width is taken from AudioWidth, as TimeControl
+    /// does: the row is as wide as the audio and scrolls with it.
+    /// </summary>
+    protected override Size MeasureOverride(Size constraint)
+    {
+      Size measureOverride = base.MeasureOverride(constraint);
+      measureOverride.Width = this.AudioWidth;
+      return measureOverride;
     }
 
     private void EventPropertyChanged(object sender, PropertyChangedEventArgs e)

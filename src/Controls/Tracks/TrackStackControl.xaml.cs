@@ -74,6 +74,22 @@ namespace LaunchPad.Core.Controls.Tracks
         // aligned with the audio.
         this._trackScrollViewer.ScrollToHorizontalOffset(e.HorizontalOffset);
       }
+
+      // And onto the ruler, whose scrolling also moves the guide line.
+      this._scrollViewer.ScrollToHorizontalOffset(e.HorizontalOffset);
+    }
+
+    /// <summary>
+    /// The grid's own scrolling (its scroll bar, or a cell brought into view) is mirrored onto the
+    /// ruler, which passes it on to the waveform.
+    /// </summary>
+    private void TrackDataGridScrollChanged(object sender, ScrollChangedEventArgs e)
+    {
+      this.FindTrackScollViewer();
+      if (e.OriginalSource == this._trackScrollViewer)
+      {
+        this._scrollViewer.ScrollToHorizontalOffset(e.HorizontalOffset);
+      }
     }
 
     /// <summary>

@@ -35,6 +35,7 @@ namespace LaunchPad.Core.Controls.Tracks
 			track.UnmanagedChildren.Add(_playbackControl);
 
 			_mapZoom = new MapZoom(track.ContentCanvas);
+			_mapZoom.ZoomX = ZoomFactor;
 
 			scroller.ScrollChanged += new ScrollChangedEventHandler(ScrollerScrollChanged);
 			ResetPlayback();
@@ -227,13 +228,13 @@ namespace LaunchPad.Core.Controls.Tracks
 			// back, so the two must stay inverse.
 			_playbackControl.Position = e.Position / ZoomFactor;
 
-			// With viewport 800, offset 0 and position 900, the offset becomes 140, leaving the
-			// playhead 40 px from the right edge. This only scrolls forward and never scrolls back
-			// left.
-			if (_playbackControl.Position - scroller.HorizontalOffset > scroller.ViewportWidth - ScrollingBuffer)
+			// The offset is in zoomed pixels, as e.Position is. With viewport 800, offset 0 and
+			// position 900, the offset becomes 140, leaving the playhead 40 px from the right edge.
+			// This only scrolls forward and never scrolls back left.
+			if (e.Position - scroller.HorizontalOffset > scroller.ViewportWidth - ScrollingBuffer)
 			{
 				scroller.ScrollToHorizontalOffset(
-					_playbackControl.Position + ScrollingBuffer - scroller.ViewportWidth);
+					e.Position + ScrollingBuffer - scroller.ViewportWidth);
 			}
 		}
 
@@ -271,8 +272,9 @@ namespace LaunchPad.Core.Controls.Tracks
 
 			WorkProgressCallback progressCallback = new WorkProgressCallback(dispatcherProgress);
 			var snippetProvider = new VirtualSampleProvider(this.AudioTrack);
-			// Computed on the UI thread before the worker starts.
-			var widthPerSecond = TimePositionConverter.GetPosition(TimeSpan.FromSeconds(1.0));
+			// Computed on the UI thread before the worker starts, in unzoomed canvas units like the
+			// playhead, since MapZoom scales the canvas by ZoomFactor.
+			var widthPerSecond = TimePositionConverter.GetPosition(TimeSpan.FromSeconds(1.0)) / ZoomFactor;
 
 			// Samples are read off the UI thread. The dialog stays open until the completion
 			// callback closes it.
