@@ -19,6 +19,7 @@ namespace LaunchPad.Core.Tests
         private readonly Process _socat;
         private readonly FileStream _input;
         private readonly FileStream _output;
+        private readonly Thread _radioThread;
         private readonly List<string> _lines = new List<string>();
 
         public StandIn(params RadioNode[] nodes)
@@ -40,7 +41,8 @@ namespace LaunchPad.Core.Tests
             Radio.Changed += line => { lock (_lines) _lines.Add(line); };
             _input = new FileStream(radioPath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _output = new FileStream(radioPath, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-            new Thread(() => Radio.Run(_input, _output)) { IsBackground = true }.Start();
+            _radioThread = new Thread(() => Radio.Run(_input, _output)) { IsBackground = true };
+            _radioThread.Start();
         }
 
         public string HostPath { get; private set; }
@@ -67,6 +69,9 @@ namespace LaunchPad.Core.Tests
                 _socat.Kill();
             _socat.WaitForExit();
             _socat.Dispose();
+            // With socat gone the radio's reads fail and it stops; its streams are closed only
+            // then, so no write of its is cut off by the close.
+            _radioThread.Join(TimeSpan.FromSeconds(10));
             _input.Dispose();
             _output.Dispose();
         }
