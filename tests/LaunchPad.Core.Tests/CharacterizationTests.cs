@@ -1,9 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using LaunchPad.Core;
 using LaunchPad.Core.Maths;
 using Xunit;
@@ -35,12 +33,8 @@ namespace LaunchPad.Core.Tests
             typed.Distance = (Distance)TypeDescriptor.GetConverter(typeof(Distance)).ConvertFrom(null, CultureInfo.InvariantCulture, "171.5 m");
             product.Characterization.Samples.Add(typed);
             product.Characterization.Samples.Add(new ProductCharacterizationSample(DateTime.Now, TimeSpan.FromSeconds(4.2), Distance.FromMeters(686)));
-            var library = new ProductCollection { product };
 
-            var serializer = new XmlSerializer(typeof(ProductCollection));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, library);
-            var loaded = (ProductCollection)serializer.Deserialize(new StringReader(writer.ToString()));
+            var loaded = ShowTests.Read<ProductCollection>(ShowTests.Write(new ProductCollection { product }));
 
             Assert.Equal(TimeSpan.FromSeconds(2.6), loaded.Single().Characterization.AverageAdjustedApex);
         }

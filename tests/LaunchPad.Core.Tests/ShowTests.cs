@@ -13,14 +13,14 @@ namespace LaunchPad.Core.Tests
     /// </summary>
     public class ShowTests
     {
-        private static string Write<T>(T value)
+        internal static string Write<T>(T value)
         {
             var writer = new StringWriter();
             new XmlSerializer(typeof(T)).Serialize(writer, value);
             return writer.ToString();
         }
 
-        private static T Read<T>(string xml)
+        internal static T Read<T>(string xml)
         {
             return (T)new XmlSerializer(typeof(T)).Deserialize(new StringReader(xml));
         }
