@@ -105,12 +105,17 @@ namespace LaunchPad.Core
         public Product Product
         {
             get { return _product; }
-            // A new product is subscribed so later LeadIn/LeadOut edits reach the events. Its
-            // current lead times are then copied onto every existing event.
+            // A new product is subscribed, and the old one left, so later LeadIn/LeadOut edits
+            // reach the events. Its current lead times are then copied onto every existing event.
             set
             {
                 if (_product != value)
                 {
+                    if (_product != null)
+                    {
+                        _product.PropertyChanged -= ProductPropertyChanged;
+                    }
+
                     _product = value;
 
                     if (_product != null)
@@ -334,11 +339,12 @@ namespace LaunchPad.Core
         /// </summary>
         private EffectTrackEvent CreateEvent(TimeSpan time)
         {
+            // Time goes last, so that it is clamped against the product's lead-in.
             EffectTrackEvent ev = new EffectTrackEvent
             {
-                Time = time,
                 LeadIn = this.Product.LeadIn,
-                LeadOut = this.Product.LeadOut
+                LeadOut = this.Product.LeadOut,
+                Time = time
             };
 
             return ev;
@@ -392,8 +398,16 @@ namespace LaunchPad.Core
             }
         }
 
+        /// <summary>
+        /// With no product, the events keep their lead times.
+        /// </summary>
         void UpdateTimeline()
         {
+            if (Product == null)
+            {
+                return;
+            }
+
             foreach (TrackEvent ev in Timeline)
             {
                 ev.LeadIn = Product.LeadIn;

@@ -12,7 +12,7 @@ namespace LaunchPad.Core
    
     /// <summary>
     /// Holds the show's nodes, tracks and product inventory. The constructor subscribes to the
-    /// ProductFactory and XBeeIO singletons, and no handler here is ever removed.
+    /// ProductFactory and XBeeIO singletons, and those handlers are never removed.
     /// </summary>
     public class Field : INotifyPropertyChanged
         {
@@ -109,7 +109,10 @@ namespace LaunchPad.Core
                 {
                 if (_tracks != value)
                     {
+                    // The handler follows the collection, as the constructor attaches it.
+                    _tracks.CollectionChanged -= TracksCollectionChanged;
                     _tracks = value;
+                    _tracks.CollectionChanged += TracksCollectionChanged;
                     OnPropertyChanged("Tracks");
                     }
                 }

@@ -134,8 +134,9 @@ namespace LaunchPad.Core {
         }
 
         public override int GetHashCode() {
+            // Lines with no product are all equal, so they share one hash.
             if(Product == null) {
-                return base.GetHashCode();
+                return 0;
             }
             else {
                 return Product.GetHashCode();

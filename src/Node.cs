@@ -182,10 +182,13 @@ namespace LaunchPad.Core
             set
                 {
                 // The remote arm port is set on every assignment, even when the value has not
-                // changed, and this happens before the flag is stored.
+                // changed, and this happens before the flag is stored. ConnectionState derives
+                // from the flag, so it is announced too.
                 DIOnMode setting = (value) ? DIOnMode.Pullup : DIOnMode.Default;
                 SetXBeePorts(AuxPort.Arm, setting);
                 _armed = value;
+                OnPropertyChanged("IsArmed");
+                OnPropertyChanged("ConnectionState");
                 }
             }
 
@@ -286,9 +289,10 @@ namespace LaunchPad.Core
         /// <summary>
         /// Effects are rebuilt from the stored references, matched by Id, in the order of
         /// availableEffects. Items passed to the new collection's constructor raise no
-        /// CollectionChanged, so Node is set in the loop instead. The same applies to port
-        /// deconfliction and the property handler. A node with no stored references (its effects
-        /// were added live) keeps its Effects.
+        /// CollectionChanged, so the loop does what EffectsCollectionChanged does for an added
+        /// effect: the property handler (attached once, however often this runs), port
+        /// deconfliction and Node. A node with no stored references (its effects were added live)
+        /// keeps its Effects.
         /// </summary>
         public void UpdateEffects(IEnumerable<EffectTrack> availableEffects)
             {
@@ -299,6 +303,9 @@ namespace LaunchPad.Core
                 Effects = new ObservableCollection<EffectTrack>(newEffects);
                 foreach (EffectTrack effect in Effects)
                     {
+                    effect.PropertyChanged -= EffectPropertyChanged;
+                    effect.PropertyChanged += EffectPropertyChanged;
+                    DeconflictEffectPort(effect);
                     effect.Node = this;
                     }
                 }
@@ -410,13 +417,15 @@ namespace LaunchPad.Core
         public void Initialize()
             {
             // This disarms the node and forces the registers to be rewritten. It then switches all
-            // eight outputs on and back off. These writes bypass _effectPortStates.
+            // eight outputs on and back off. These writes bypass _effectPortStates, which is then
+            // cleared to match the outputs, all off.
             IsArmed = false;
             _portsConfigured = false;
             SetupPorts();
 
             SetEffectPorts((GpioPorts)0xFF);
             SetEffectPorts(GpioPorts.None);
+            _effectPortStates = GpioPorts.None;
 
             }
 

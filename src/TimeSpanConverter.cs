@@ -6,7 +6,8 @@ namespace LaunchPad.Core
 {
     /// <summary>
     /// WPF value converter between a TimeSpan and display text; ConvertBack reads seconds,
-    /// minutes:seconds or hours:minutes:seconds.
+    /// minutes:seconds, hours:minutes:seconds or days:hours:minutes:seconds (the text Convert
+    /// gives without a format).
     /// </summary>
     public class TimeSpanConverter : IValueConverter
     {
@@ -32,6 +33,7 @@ namespace LaunchPad.Core
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
+            double days = 0;
             double hours = 0;
             double minutes = 0;
             double seconds = 0;
@@ -52,13 +54,20 @@ namespace LaunchPad.Core
                     double.TryParse(input[1], out minutes);
                     double.TryParse(input[2], out seconds);
                     break;
+                case 4:
+                    double.TryParse(input[0], out days);
+                    double.TryParse(input[1], out hours);
+                    double.TryParse(input[2], out minutes);
+                    double.TryParse(input[3], out seconds);
+                    break;
             }
 
+            var daysSpan = TimeSpan.FromDays(days);
             var hoursSpan = TimeSpan.FromHours(hours);
             var minutesSpan = TimeSpan.FromMinutes(minutes);
             var secondsSpan = TimeSpan.FromSeconds(seconds);
             // Parts are summed, not range-checked, so "90" and "1:30" both give 90 seconds.
-            return hoursSpan + minutesSpan + secondsSpan;
+            return daysSpan + hoursSpan + minutesSpan + secondsSpan;
         }
     }
 }

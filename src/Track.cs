@@ -108,9 +108,9 @@ namespace LaunchPad.Core {
         public int CompareTo(object obj) {
             // obj must be a non-null Track. The cast or the Timeline access throws otherwise.
             var track = (Track)obj;
-            // When the other track is a TimeTrack, this track is ordered before it.
-            if(track is TimeTrack) {
-                return -1;
+            // TimeTracks are ordered after all other tracks.
+            if((track is TimeTrack) != (this is TimeTrack)) {
+                return (this is TimeTrack) ? 1 : -1;
             }
             // Otherwise tracks are ordered by the start of their timelines, earliest first.
             return Timeline.Start.CompareTo(track.Timeline.Start);

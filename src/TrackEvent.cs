@@ -13,8 +13,9 @@ namespace LaunchPad.Core
 
 		public TrackEvent(TimeSpan time, TimeSpan leadIn, TimeSpan leadOut)
 		{
-			Time = time;
+			// LeadIn goes first, so that Time is clamped against it.
 			LeadIn = leadIn;
+			Time = time;
 			LeadOut = leadOut;
 		}
 

@@ -10,7 +10,7 @@ using MFToolkit.Net.XBee;
 
 namespace LaunchPad.Core
 {
-	public sealed class XBeeIO : DispatcherObject, IDisposable
+	public sealed class XBeeIO : DispatcherObject, IDisposable, INotifyPropertyChanged
 	{
 		#region Members
 
@@ -59,8 +59,11 @@ namespace LaunchPad.Core
 				if( _serialPortName != value )
 				{
 					_serialPortName = value;
-					// On failure TryCreateXBee sets _xbee to null, so choosing a port with no
-					// answering modem makes IsAvailable false.
+					// The modem on the previous port is closed first. On failure TryCreateXBee sets
+					// _xbee to null, so choosing a port with no answering modem makes IsAvailable
+					// false.
+					if( _xbee != null )
+						_xbee.Dispose();
 					TryCreateXBee( value, out _xbee );
 					OnPropertyChanged( "SerialPortName" );
 				}
@@ -107,8 +110,8 @@ namespace LaunchPad.Core
 			if (_xbee == null)
 				return;
 
-			if (!_xbee.IsOpen)
-				TryFindXBee();
+			if (!_xbee.IsOpen && !TryFindXBee())
+				return;
 
 			var diOnCommand = new DIOnCommand((UInt32)port, mode);
 			_xbee.ExecuteNonQuery( new RemoteAtRequest( address, shortAddress, true, diOnCommand ) );
@@ -117,8 +120,8 @@ namespace LaunchPad.Core
 			if (_xbee == null)
 				return;
 
-			if (!_xbee.IsOpen)
-				TryFindXBee();
+			if (!_xbee.IsOpen && !TryFindXBee())
+				return;
 
 			TxRequest64 txRequest = new TxRequest64( address, data );
 			if (onComplete != null)
@@ -132,8 +135,8 @@ namespace LaunchPad.Core
 			if (_xbee == null)
 				return;
 
-			if (!_xbee.IsOpen)
-				TryFindXBee();
+			if (!_xbee.IsOpen && !TryFindXBee())
+				return;
 
 			var nodeIdentifier = new NodeIdentifierCommand(id);
 			_xbee.ExecuteNonQuery( new RemoteAtRequest( address, shortAddress, true, nodeIdentifier ) );
@@ -166,10 +169,11 @@ namespace LaunchPad.Core
 			foreach( String portName in SerialPortNames ) {
 				XBee xbee;
 				if( TryCreateXBee( portName, out xbee ) ) {
-					// Sets the field directly, so no PropertyChanged is raised and the port is not
-					// opened a second time.
+					// Sets the field directly, so the port is not opened a second time, and tells
+					// bindings of the new name.
 					_serialPortName = xbee.SerialPort.PortName;
 					_xbee = xbee;
+					OnPropertyChanged( "SerialPortName" );
 					return true;
 				}
 			}

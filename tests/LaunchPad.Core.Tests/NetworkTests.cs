@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using LaunchPad.Core;
 using MFToolkit.Net.XBee;
 using XBeeRadio;
@@ -53,6 +57,19 @@ namespace LaunchPad.Core.Tests
             });
         }
 
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        /// <summary>
+        /// Where a symbolic link points, or null.
+        /// </summary>
+        private static string LinkTarget(string path)
+        {
+            var buffer = new byte[4096];
+            int length = readlink(path, buffer, buffer.Length);
+            return length < 0 ? null : Encoding.UTF8.GetString(buffer, 0, length);
+        }
+
         private static Node NodeOf(Field field, ulong serial)
         {
             return field.Nodes.Single(n => n.SerialNumber.Value == serial);
@@ -66,9 +83,14 @@ namespace LaunchPad.Core.Tests
                 XBeeIO.Instance.SerialPortName = "/tmp/launchpad-tests-nothing-here";
                 Assert.False(XBeeIO.Instance.IsAvailable);
 
-                using (StartNetwork())
+                using (StandIn network = StartNetwork())
                 {
                     Assert.True(XBeeIO.Instance.IsAvailable);
+
+                    // Another choice closes the modem's port: no file of this process is open on it.
+                    string modem = LinkTarget(network.HostPath);
+                    XBeeIO.Instance.SerialPortName = StandIn.NoModem;
+                    Assert.DoesNotContain(modem, Directory.GetFileSystemEntries("/proc/self/fd").Select(LinkTarget));
                 }
             });
         }
@@ -130,6 +152,10 @@ namespace LaunchPad.Core.Tests
                 unknown.ConnectionState = ConnectionState.Connected;
                 unknown.SetEffectState(EffectPort.P0, true);
                 DispatcherThread.PumpUntil(() => unknown.ConnectionState == ConnectionState.Disconnected);
+
+                // With the modem's port closed and no port answering the scan, nothing is sent.
+                XBeeIO.Instance.Dispose();
+                track.IsHot = true;
             });
         }
 
@@ -138,9 +164,14 @@ namespace LaunchPad.Core.Tests
         {
             OnDiscoveredField((network, field) =>
             {
+                var changed = new List<string>();
+                NodeOf(field, AlphaSerial).PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
                 field.IsArmed = true;
                 DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
                 Assert.All(field.Nodes, node => Assert.Equal(ConnectionState.Armed, node.ConnectionState));
+                Assert.Contains("IsArmed", changed);
+                Assert.Contains("ConnectionState", changed);
 
                 field.IsArmed = false;
                 DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Default));
@@ -185,6 +216,9 @@ namespace LaunchPad.Core.Tests
         {
             OnDiscoveredField((network, field) =>
             {
+                Node alpha = NodeOf(field, AlphaSerial);
+                alpha.SetEffectState(EffectPort.P1, true);
+                DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x02);
                 field.IsArmed = true;
                 DispatcherThread.PumpUntil(() => network.Radio.Nodes.All(n => n.PinModes[(int)AuxPort.Arm] == (byte)DIOnMode.Pullup));
 
@@ -200,6 +234,10 @@ namespace LaunchPad.Core.Tests
                     Assert.Equal(0xAA, node.PortConf2);
                     Assert.Equal((byte)DIOnMode.Default, node.PinModes[(int)AuxPort.Arm]);
                 }
+
+                // The outputs are all off now, so switching P1 on again is sent.
+                alpha.SetEffectState(EffectPort.P1, true);
+                DispatcherThread.PumpUntil(() => network["Alpha"].Outputs == 0x02);
             });
         }
     }

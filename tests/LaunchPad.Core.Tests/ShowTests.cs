@@ -127,6 +127,8 @@ namespace LaunchPad.Core.Tests
                 Assert.Equal(0x0013A20040A1B201UL, loadedAlpha.SerialNumber.Value);
                 Assert.Equal(new[] { tracks[0] }, loadedAlpha.Effects);
                 Assert.Same(loadedAlpha, tracks[0].Node);
+                tracks[0].IsHovered = true;
+                Assert.True(loadedAlpha.IsHovered);
                 Assert.Same(loaded.Nodes.Single(n => n.Name == "Bravo"), tracks[1].Node);
                 Node loadedByHand = loaded.Nodes.Single(n => n.Name == "By hand");
                 Assert.Equal(new[] { tracks[2] }, loadedByHand.Effects);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.ObjectModel;
 using System.Linq;
 using LaunchPad.Core;
 using Xunit;
@@ -24,11 +25,38 @@ namespace LaunchPad.Core.Tests
 
             product.LeadIn = TimeSpan.FromSeconds(3);
             Assert.All(track.Timeline, e => Assert.Equal(TimeSpan.FromSeconds(3), e.LeadIn));
+            track.Product = null;
+            Assert.All(track.Timeline, e => Assert.Equal(TimeSpan.FromSeconds(3), e.LeadIn));
 
             var events = track.Timeline.Cast<EffectTrackEvent>().ToList();
             track.Timeline.Clear();
             Assert.Empty(track.Timeline);
             Assert.All(events, e => Assert.Null(e.Effect));
+        }
+
+        [Fact]
+        public void NoEventStartsBeforeTheShow()
+        {
+            Assert.Equal(TimeSpan.Zero, new TrackEvent(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(2), TimeSpan.Zero).Start);
+
+            var track = new EffectTrack(new Product("Comet") { LeadIn = TimeSpan.FromSeconds(1) });
+            track.AddEvent(TimeSpan.FromSeconds(0.5));
+            Assert.Equal(TimeSpan.Zero, track.Timeline.Single().Start);
+        }
+
+        [Fact]
+        public void SortingOrdersTracksByStartAndPutsTimeTracksLast()
+        {
+            var product = new Product("Comet");
+            EffectTrack late = product.CreateEffect(), early = product.CreateEffect();
+            late.AddEvent(TimeSpan.FromSeconds(20));
+            early.AddEvent(TimeSpan.FromSeconds(5));
+            TimeTrack first = new TimeTrack(), second = new TimeTrack();
+            var tracks = new ObservableCollection<Track> { first, late, second, early };
+
+            tracks.BubbleSort();
+
+            Assert.Equal(new Track[] { early, late, first, second }, tracks);
         }
     }
 }
