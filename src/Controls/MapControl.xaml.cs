@@ -191,13 +191,16 @@ namespace LaunchPad.Core.Controls
         private void NodesCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             // A Replace notification carries both NewItems and OldItems, so both are handled. A
-            // Reset carries neither, which leaves the existing controls in place.
+            // Reset (Clear) carries neither, so every node control is removed.
             if (e.NewItems != null)
                 foreach (Node node in e.NewItems)
                     AddNode(node);
             if (e.OldItems != null)
                 foreach (Node node in e.OldItems)
                     Remove(node);
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var control in GetItemControls().OfType<MapNodeControl>().ToList())
+                    Remove((IMappable)control.DataContext);
         }
 
         private void EffectsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
@@ -208,6 +211,9 @@ namespace LaunchPad.Core.Controls
             if (e.OldItems != null)
                 foreach (var node in e.OldItems.OfType<EffectTrack>())
                     Remove(node);
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+                foreach (var control in GetItemControls().OfType<MapEffectControl>().ToList())
+                    Remove((IMappable)control.DataContext);
         }
 
         /// <summary>
@@ -412,9 +418,9 @@ namespace LaunchPad.Core.Controls
         // Remove the specified item from the map.
         private void Remove(IMappable item)
         {
-            // Only MapItemControls are matched, so an effect's link Line stays on the canvas after
-            // its effect is removed.
-            var targetControls = GetItemControls().Where(c => c.DataContext == item).ToList();
+            // An effect's link Line has the effect as its DataContext too, so it goes with it.
+            var targetControls = GetItemControls().Where(c => c.DataContext == item).Cast<UIElement>()
+                .Concat(GetNodeLines().Where(line => line.DataContext == item)).ToList();
             foreach (var control in targetControls)
                 mapCanvas.Children.Remove(control);
         }

@@ -161,8 +161,9 @@ namespace LaunchPad.Core.Controls
         #region Methods
 
         /// <summary>
-        /// Re-reads both bound positions so the centring offsets are recomputed, for example once
-        /// ActualWidth and ActualHeight are known.
+        /// Re-reads both bound positions and recomputes the centring offsets, for example once
+        /// ActualWidth and ActualHeight are known. A re-read value that has not changed raises no
+        /// change callback, so Canvas.Left and Top are set here as the callbacks set them.
         /// </summary>
         public void UpdateBindings()
         {
@@ -171,6 +172,9 @@ namespace LaunchPad.Core.Controls
 
             BindingExpression expY = GetBindingExpression(PositionYProperty);
             if (expY != null) { expY.UpdateTarget(); }
+
+            SetValue(Canvas.LeftProperty, PositionX - (ActualWidth / 2));
+            SetValue(Canvas.TopProperty, PositionY - (ActualHeight / 2));
 
         }
 

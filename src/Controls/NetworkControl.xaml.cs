@@ -111,7 +111,9 @@ namespace LaunchPad.Core.Controls
                 }
                 else
                 {
-                    dialog.Focus();
+                    // Activate raises the window and gives it focus; Focus alone would not bring
+                    // it forward.
+                    dialog.Activate();
                 }
             }
         }

@@ -49,9 +49,9 @@ namespace LaunchPad.Core.Controls.Tracks
             get { return AudioTrack.Position; }
             set
             {
-                // Writes outside the open range (0, Length) are dropped silently, so seeking to
-                // exactly zero or to the end has no effect.
-                if (IsAudioLoaded && value < AudioTrack.Length && value > TimeSpan.Zero)
+                // Writes outside [0, Length) are dropped silently, so seeking to the end has no
+                // effect; zero rewinds to the start.
+                if (IsAudioLoaded && value < AudioTrack.Length && value >= TimeSpan.Zero)
                 {
                     AudioTrack.Position = value;
                 }
@@ -153,20 +153,24 @@ namespace LaunchPad.Core.Controls.Tracks
 
         /// <summary>
         /// A null new track leaves the converter pointing at the old track, and subclasses get no
-        /// OnTrackChanged call for it.
+        /// OnTrackChanged call for it. The old track no longer raises position updates here.
         /// </summary>
         private static void OnTrackChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             var ctl = sender as AudioTimeControlBase;
             if (ctl != null)
             {
+                var oldTrack = (AudioTrack)e.OldValue;
+                if (oldTrack != null)
+                {
+                    oldTrack.PositionChanged -= ctl.TrackPositionChanged;
+                }
+
                 var track = (AudioTrack)e.NewValue;
                 if (track != null)
                 {
                     ctl.TimePositionConverter.Track = track;
                     ctl.OnTrackChanged(e);
-                    // The handler is never removed from a previous track, so replacing the track
-                    // keeps the old one raising position updates on this control.
                     track.PositionChanged += ctl.TrackPositionChanged;
                 }
             }
@@ -182,9 +186,9 @@ namespace LaunchPad.Core.Controls.Tracks
             {
                 Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    // Checked again inside the queued action because the track can be cleared
-                    // between queuing and running.
-                    if (AudioTrack != null)
+                    // Checked again inside the queued action because the track can be cleared,
+                    // and the last handler removed, between queuing and running.
+                    if (AudioTrack != null && PositionChanged != null)
                     {
                         PositionChanged(this, new PlaybackPositionEventArgs(AudioTrack.Position, TimePositionConverter.GetPosition(AudioTrack.Position)));
                     }

@@ -85,15 +85,20 @@ namespace LaunchPad.Core.Controls.Tracks
     }
 
     /// <summary>
-    /// The old collection is detached before the new one is attached, so a replaced collection
-    /// stops adding cues. Existing items get cues here because CollectionChanged reports only later
-    /// changes. Every item must be an EffectTrackEvent, or the foreach cast throws.
+    /// The old collection is detached, and its cues removed, before the new one is attached, so a
+    /// replaced collection stops adding cues and leaves none behind. Existing items get cues here
+    /// because CollectionChanged reports only later changes. Every item must be an
+    /// EffectTrackEvent, or the foreach cast throws.
     /// </summary>
     protected void OnEventsChanged(DependencyPropertyChangedEventArgs e)
     {
       if (e.OldValue != null)
       {
         ((ObservableCollection<TrackEvent>)e.OldValue).CollectionChanged -= this.EventsCollectionChanged;
+        foreach (EffectTrackEvent item in e.OldValue as ObservableCollection<TrackEvent>)
+        {
+          this.RemoveEvent(item);
+        }
       }
 
       if (e.NewValue != null)
@@ -248,6 +253,7 @@ namespace LaunchPad.Core.Controls.Tracks
       CueControl cue = this.CueControls.FirstOrDefault(c => c.DataContext == e);
       if (cue != null)
       {
+        e.PropertyChanged -= this.EventPropertyChanged;
         cue.MoveBeginning -= this.CueControlMoveBeginning;
         cue.MoveComplete -= this.CueControlMoveComplete;
         cue.PositionChanged -= this.CueControlPositionChanged;

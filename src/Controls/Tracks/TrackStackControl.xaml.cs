@@ -125,10 +125,10 @@ namespace LaunchPad.Core.Controls.Tracks
       TrackStackControl control = (TrackStackControl)sender;
       var collection = (ObservableCollection<Track>)e.NewValue;
       // A fresh view is built for each new collection, and rows are grouped by each track's Group
-      // property.
-      control._effectTrackView = new ListCollectionView(collection);
+      // property. A null collection gets no view, and the grid shows nothing.
+      control._effectTrackView = collection == null ? null : new ListCollectionView(collection);
       
-      if(control._effectTrackView.GroupDescriptions != null )
+      if(control._effectTrackView != null && control._effectTrackView.GroupDescriptions != null )
       {
         control._effectTrackView.GroupDescriptions.Add(new PropertyGroupDescription("Group"));
       }
@@ -138,6 +138,11 @@ namespace LaunchPad.Core.Controls.Tracks
       if (e.OldValue != null)
       {
         ((ObservableCollection<Track>)e.OldValue).CollectionChanged -= control.TracksCollectionChanged;
+
+        foreach (var effectTrack in (ObservableCollection<Track>)e.OldValue)
+        {
+          effectTrack.PropertyChanged -= control.EffectPropertyChanged;
+        }
       }
 
       if (e.NewValue != null && collection != null)
@@ -189,6 +194,12 @@ namespace LaunchPad.Core.Controls.Tracks
 
     private void EffectTrackSelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
     {
+      // Clearing Tracks empties the grid and its selection, which lands here with no tracks.
+      if (this.Tracks == null)
+      {
+        return;
+      }
+
       foreach (Track track in this.Tracks)
       {
         // The grid selection is mirrored into each track's IsSelected.
@@ -269,9 +280,9 @@ namespace LaunchPad.Core.Controls.Tracks
 
       var selectedTracks = _trackDataGrid.SelectedItems;
       
-      // Any key adds an event at the playback position to every selected track. Each selected item
-      // must be an EffectTrack.
-      foreach (EffectTrack track in selectedTracks)
+      // Any key adds an event at the playback position to every selected effect track; other
+      // tracks, such as an audio track, are passed over.
+      foreach (EffectTrack track in selectedTracks.OfType<EffectTrack>())
       {
         track.TryAddEvent(this.AudioTrack.Position);
       }

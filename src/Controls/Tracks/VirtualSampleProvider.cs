@@ -69,8 +69,8 @@ namespace LaunchPad.Core.Controls.Tracks
                     var data = snippet.Channels[channelNo].Data;
                     if (data != null)
                     {
-                        // create a snippet:
-                        var osnippet = new VirtualSnippet(xpos, pixelsPerMs, data, ChannelBrushes[channelNo]);
+                        // create a snippet; channels past the second take the brushes again in turn:
+                        var osnippet = new VirtualSnippet(xpos, pixelsPerMs, data, ChannelBrushes[channelNo % ChannelBrushes.Length]);
                         ypos[channelNo] = osnippet;
                         yield return osnippet;
                     }

@@ -39,9 +39,9 @@ namespace LaunchPad.Core.Controls.Tracks
 
         private static float transformValue(float value)
         {
-            // Maps a sample onto the 100-high Bounds with 0 at the midline: 0 gives 50, 0.4 gives
-            // 80.
-            return (value*75) + 50;
+            // Maps a sample in [-1, 1] onto the 100-high Bounds with 0 at the midline: 0 gives 50,
+            // 0.4 gives 70.
+            return (value*50) + 50;
         }
 
         public double Position { get; private set; }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Threading;
 using System.Windows.Controls;
@@ -245,6 +246,13 @@ namespace LaunchPad.Core.Controls.Tracks
 
 		protected override void OnTrackChanged(System.Windows.DependencyPropertyChangedEventArgs e)
 		{
+			// The previous track's stopping no longer resets this view.
+			var oldTrack = e.OldValue as FMOD.AudioTrack;
+			if (oldTrack != null)
+			{
+				oldTrack.Stopped -= TrackStopped;
+			}
+
 			// With no track, old snippets are removed and no loading, dialog or Stopped
 			// subscription happens.
 			if (AudioTrack == null)
@@ -292,12 +300,33 @@ namespace LaunchPad.Core.Controls.Tracks
 			WorkProgressCallback progressCallback,
 			ProgressDialog progressDialog)
 		{
-			var snippets = snippetProvider.GetSnippets(widthPerSecond, progressCallback).ToList();
+			List<VirtualSnippet> snippets;
+			try
+			{
+				snippets = snippetProvider.GetSnippets(widthPerSecond, progressCallback).ToList();
+			}
+			catch (Exception ex)
+			{
+				// A failed load closes its dialog and says why, instead of leaving it open.
+				Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
+				{
+					progressDialog.Close();
+					MessageBox.Show(String.Format("Sorry, couldn't load the audio.  {0}", ex.Message));
+				}));
+				return;
+			}
 
 			// Canvas children must be changed on the UI thread. Clearing first drops the previous
-			// track's snippets, and visuals are rebuilt once, after all snippets are added.
+			// track's snippets, and visuals are rebuilt once, after all snippets are added. A load
+			// whose track has since been changed or cleared only closes its dialog.
 			Dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() =>
 			{
+				if (snippetProvider.AudioTrack != this.AudioTrack)
+				{
+					progressDialog.Close();
+					return;
+				}
+
 				this.track.VirtualChildren.Clear();
 
 				snippets.ForEach(snippet =>
