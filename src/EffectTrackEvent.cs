@@ -46,9 +46,7 @@ namespace LaunchPad.Core
             }
             set
             {
-                // Object casts force a reference check, so only a different instance raises change
-                // events.
-                if ((object)_effect != (object)value)
+                if (_effect != value)
                 {
                     _effect = value; 
                     OnPropertyChanged("Effect"); 

@@ -315,31 +315,31 @@ namespace LaunchPad.Core
                 IEnumerable<Node> matchingNodes = (from n in Nodes where n.SerialNumber != null
                                                   where n.SerialNumber.Value == nd.SerialNumber.Value
                                                   select n);
-                Node disoveredNode;
+                Node discoveredNode;
                 // Nodes are matched on the 64-bit serial. An unknown serial adds a new Node.
                 if (matchingNodes.Any())
                     {
-                    disoveredNode = matchingNodes.First();
+                    discoveredNode = matchingNodes.First();
                     }
                 else
                     {
-                    disoveredNode = new Node();
-                    Nodes.Add(disoveredNode);
+                    discoveredNode = new Node();
+                    Nodes.Add(discoveredNode);
                     }
                 // On a new node the addresses are still null at this point, so the NodeIdentifier
                 // setter skips the remote name sync.
-                disoveredNode.NodeIdentifier = nd.NodeIdentifier;
-                disoveredNode.SerialNumber = nd.SerialNumber;
-                disoveredNode.ShortAddress = nd.ShortAddress;
-                disoveredNode.SignalStrength = nd.SignalStrength;
+                discoveredNode.NodeIdentifier = nd.NodeIdentifier;
+                discoveredNode.SerialNumber = nd.SerialNumber;
+                discoveredNode.ShortAddress = nd.ShortAddress;
+                discoveredNode.SignalStrength = nd.SignalStrength;
 
                 // The identifier is only a default, so a name set by the user is kept across
                 // discoveries.
-                if (String.IsNullOrWhiteSpace(disoveredNode.Name))
+                if (String.IsNullOrWhiteSpace(discoveredNode.Name))
                     {
-                    disoveredNode.Name = disoveredNode.NodeIdentifier;
+                    discoveredNode.Name = discoveredNode.NodeIdentifier;
                     }
-                disoveredNode.ConnectionState = ConnectionState.Connected;
+                discoveredNode.ConnectionState = ConnectionState.Connected;
                 }
             }
 

@@ -387,12 +387,12 @@ namespace LaunchPad.Core
             {
             if (!_portsConfigured)
                 {
-                var dio = new PortConf1RegisterWrite();
-                XBeeIO.Instance.BeginRemoteTx(SerialNumber, dio.GetPacket(), HandleRemoteResponse);
+                var portConf1 = new PortConf1RegisterWrite();
+                XBeeIO.Instance.BeginRemoteTx(SerialNumber, portConf1.GetPacket(), HandleRemoteResponse);
                 // This blocks the calling thread for 100 ms between the two register writes.
                 System.Threading.Thread.Sleep(100);
-                var pullup = new PortConf2RegisterWrite();
-                XBeeIO.Instance.BeginRemoteTx(SerialNumber, pullup.GetPacket(), HandleRemoteResponse);
+                var portConf2 = new PortConf2RegisterWrite();
+                XBeeIO.Instance.BeginRemoteTx(SerialNumber, portConf2.GetPacket(), HandleRemoteResponse);
                 // The flag is set once the writes are queued, whatever they are acknowledged with.
                 _portsConfigured = true;
                 }

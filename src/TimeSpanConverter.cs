@@ -13,22 +13,22 @@ namespace LaunchPad.Core
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            var seconds = string.Empty;
+            var text = string.Empty;
             if (value is TimeSpan)
             {
                 var timeSpan = (TimeSpan)value;
                 if (parameter == null || parameter is string == false)
-                    seconds = string.Format("{0:D2}:{1:D2}:{2:D2}:{3:D2}.{4:D1}", timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds, Math.Min(9, (int)Math.Round(timeSpan.Milliseconds / 100.0)));
+                    text = string.Format("{0:D2}:{1:D2}:{2:D2}:{3:D2}.{4:D1}", timeSpan.Days, timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds, Math.Min(9, (int)Math.Round(timeSpan.Milliseconds / 100.0)));
                 else
                 {
                     // A date format cannot format a TimeSpan, so the span is added to midnight
                     // today; spans of a day or more roll into later dates.
                     var today = DateTime.Today;
                     today = today.Add(timeSpan);
-                    seconds = today.ToString((string)parameter);
+                    text = today.ToString((string)parameter);
                 }
             }
-            return seconds;
+            return text;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -29,13 +29,13 @@ namespace LaunchPad.Core
 		#endregion
 
 
-		#region Singelton Constructor
+		#region Singleton Constructor
 		private XBeeIO()
 		{
 		}
 
 		/// <summary>
-		/// Thread-safe Singelton Instance
+		/// Thread-safe Singleton Instance
 		/// </summary> 
 		public static XBeeIO Instance
 		{

@@ -37,16 +37,16 @@ namespace LaunchPad.Core.Maths
         private const int MaxIterations = 100;
 
         /// <summary>
-        /// k-means over the item positions into at most count clusters of at most most items each.
-        /// Items that no cluster has room for are left out. The result depends only on the input
-        /// and its order: the first centre is the first item, each further one the item farthest
-        /// from the centres chosen so far.
+        /// k-means over the item positions into at most count clusters of at most maxItems items
+        /// each. Items that no cluster has room for are left out. The result depends only on the
+        /// input and its order: the first centre is the first item, each further one the item
+        /// farthest from the centres chosen so far.
         /// </summary>
-        public static IEnumerable<Cluster<T>> Cluster<T>(IEnumerable<T> items, Func<T, Point> position, int count, int most)
+        public static IEnumerable<Cluster<T>> Cluster<T>(IEnumerable<T> items, Func<T, Point> position, int count, int maxItems)
         {
             var list = items.ToList();
             var points = list.Select(position).ToList();
-            if (points.Count == 0 || count <= 0 || most <= 0)
+            if (points.Count == 0 || count <= 0 || maxItems <= 0)
                 return Enumerable.Empty<Cluster<T>>();
 
             var centres = new List<Point> { points[0] };
@@ -59,7 +59,7 @@ namespace LaunchPad.Core.Maths
             int[] assignment = null;
             for (int iteration = 0; iteration < MaxIterations; iteration++)
             {
-                int[] next = Assign(points, centres, most);
+                int[] next = Assign(points, centres, maxItems);
                 if (assignment != null && next.SequenceEqual(assignment))
                     break;
                 assignment = next;
@@ -83,7 +83,7 @@ namespace LaunchPad.Core.Maths
         /// Gives each point the nearest centre that still has room, nearest pairs first; -1 for a
         /// point left out.
         /// </summary>
-        private static int[] Assign(List<Point> points, List<Point> centres, int most)
+        private static int[] Assign(List<Point> points, List<Point> centres, int maxItems)
         {
             var assignment = Enumerable.Repeat(-1, points.Count).ToArray();
             var taken = new int[centres.Count];
@@ -93,7 +93,7 @@ namespace LaunchPad.Core.Maths
                         select new { Point = i, Centre = c };
             foreach (var pair in pairs)
             {
-                if (assignment[pair.Point] == -1 && taken[pair.Centre] < most)
+                if (assignment[pair.Point] == -1 && taken[pair.Centre] < maxItems)
                 {
                     assignment[pair.Point] = pair.Centre;
                     taken[pair.Centre]++;
