@@ -17,7 +17,7 @@ namespace LaunchPad.Core.Controls
 		/// </summary>
 		private void AddButtonClick(object sender, RoutedEventArgs e)
 		{
-			((Collection<Node>)this.effectsDataGrid.ItemsSource).Add(new Node());
+			((Collection<Node>)this.nodesDataGrid.ItemsSource).Add(new Node());
 		}
 
 		private void DiscoverButtonClick(object sender, RoutedEventArgs e)

@@ -11,11 +11,11 @@ namespace LaunchPad.Core.Controls
 			this.InitializeComponent();
 		}
 
-		private void InventoryListViewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+		private void InventoryDataGridMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
 		{			
 		}
 
-		private void InventoryListViewMouseMove(object sender, MouseEventArgs e)
+		private void InventoryDataGridMouseMove(object sender, MouseEventArgs e)
 		{			
 		}
 	}

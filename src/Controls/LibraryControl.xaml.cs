@@ -38,7 +38,7 @@ namespace LaunchPad.Core.Controls
 			}
 		}
 
-		private void ProductListViewMouseMove(object sender, MouseEventArgs e)
+		private void ProductDataGridMouseMove(object sender, MouseEventArgs e)
 		{
 			if (e.LeftButton == MouseButtonState.Pressed && this.productDataGrid.SelectedIndex != -1)
 			{

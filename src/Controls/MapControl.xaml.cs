@@ -169,9 +169,9 @@ namespace LaunchPad.Core.Controls
 
                 // Only EffectTrack entries get map controls; other Track types in the collection
                 // are ignored both when adding and when removing.
-                var nodes = (e.OldValue as ObservableCollection<Track>).OfType<EffectTrack>();
-                foreach (var node in nodes)
-                    Remove(node);
+                var effects = (e.OldValue as ObservableCollection<Track>).OfType<EffectTrack>();
+                foreach (var effect in effects)
+                    Remove(effect);
             }
 
             // If collection value being changed to, register change handler and add item controls.
@@ -180,8 +180,8 @@ namespace LaunchPad.Core.Controls
                 (e.NewValue as ObservableCollection<Track>).CollectionChanged += EffectsCollectionChanged;
 
                 var collection = (e.NewValue as ObservableCollection<Track>).OfType<EffectTrack>();
-                foreach (var node in collection)
-                    AddEffect(node);
+                foreach (var effect in collection)
+                    AddEffect(effect);
             }
         }
 
@@ -206,11 +206,11 @@ namespace LaunchPad.Core.Controls
         private void EffectsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
             if (e.NewItems != null)
-                foreach (var node in e.NewItems.OfType<EffectTrack>())
-                    AddEffect(node);
+                foreach (var effect in e.NewItems.OfType<EffectTrack>())
+                    AddEffect(effect);
             if (e.OldItems != null)
-                foreach (var node in e.OldItems.OfType<EffectTrack>())
-                    Remove(node);
+                foreach (var effect in e.OldItems.OfType<EffectTrack>())
+                    Remove(effect);
             if (e.Action == NotifyCollectionChangedAction.Reset)
                 foreach (var control in GetItemControls().OfType<MapEffectControl>().ToList())
                     Remove((IMappable)control.DataContext);
@@ -553,9 +553,9 @@ namespace LaunchPad.Core.Controls
         /// </summary>
         private void SelectionRectSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var _x = (double)selectionRect.GetValue(Canvas.LeftProperty);
-            var _y = (double)selectionRect.GetValue(Canvas.TopProperty);
-            var point = new Point(_x, _y);
+            var left = (double)selectionRect.GetValue(Canvas.LeftProperty);
+            var top = (double)selectionRect.GetValue(Canvas.TopProperty);
+            var point = new Point(left, top);
             var rect = new Rect(point, e.NewSize);
 
             foreach (var effectControl in GetItemControls())
@@ -614,7 +614,7 @@ namespace LaunchPad.Core.Controls
         }
 
         /// <summary>
-        /// Assigns all the node locations to the nearest affect.
+        /// Assigns all the node locations to the nearest effects.
         /// </summary>
         private void AssignNearest()
         {
@@ -623,7 +623,7 @@ namespace LaunchPad.Core.Controls
             var nodes = Nodes.Where(node => node.ConnectionState == ConnectionState.Connected).ToList();
             if (!nodes.Any()) return;
 
-            var clusters = Clustering.Cluster(Effects.OfType<EffectTrack>(), e => e.Location.ToPoint(), nodes.Count, 8);
+            var clusters = Clustering.Cluster(Effects.OfType<EffectTrack>(), e => e.Location.ToPoint(), nodes.Count, Node.MaxEffects);
 
             var i = 0;
             // Each cluster is paired with one node by index, so this assumes Clustering.Cluster
@@ -635,7 +635,7 @@ namespace LaunchPad.Core.Controls
                 // Centroids come from effect Locations, so they are already relative [0,100]
                 // values and need no conversion.
                 node.Location = new ObservablePoint(cluster.Centroid.X, cluster.Centroid.Y);
-                foreach (var x in cluster) node.Effects.Add(x);
+                foreach (var effect in cluster) node.Effects.Add(effect);
 
                 i++;
             }

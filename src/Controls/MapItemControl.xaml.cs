@@ -110,8 +110,6 @@ namespace LaunchPad.Core.Controls
 
             Opacity = 1;
 
-            Vector distance = e.GetPosition(Parent as Canvas) - _clickPos;
-
             e.Handled = true;
         }
 
@@ -134,13 +132,13 @@ namespace LaunchPad.Core.Controls
             {
                 _clickPos = e.GetPosition(Parent as Canvas);
 
-                bool isPressed = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
+                bool isControlPressed = Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
                 // Throws if DataContext is not an IMappable.
                 bool isSelected = (DataContext as IMappable).IsSelected;
 
                 // Only call event to reposition other windows if this item is already selected or
                 // this is a double click.
-                if(!isSelected || e.ClickCount == 2 || isPressed) {
+                if(!isSelected || e.ClickCount == 2 || isControlPressed) {
                     if (Selected != null) { Selected(this, e); }
                 }
 

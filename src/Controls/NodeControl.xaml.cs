@@ -20,8 +20,8 @@ namespace LaunchPad.Core.Controls
         /// </summary>
         private void addButton_Click(object sender, RoutedEventArgs e)
         {
-            var track = effectsDataGrid.ItemsSource as Collection<EffectTrack>;
-            track.Add(new EffectTrack());
+            var effects = effectsDataGrid.ItemsSource as Collection<EffectTrack>;
+            effects.Add(new EffectTrack());
         }
     }
 }

@@ -74,10 +74,10 @@ namespace LaunchPad.Core.Controls.Tracks
             {
                 // Held at 9 or more so the lead-out column stays wide enough for the 9-pixel cue
                 // triangle.
-                double v = value < 9.0 ? 9.0 : value;
-                if (v != leadOutCol.Width.Value)
+                double width = value < 9.0 ? 9.0 : value;
+                if (width != leadOutCol.Width.Value)
                 {
-                    leadOutCol.Width = new GridLength(v);
+                    leadOutCol.Width = new GridLength(width);
                 }
             }
         }
@@ -138,8 +138,8 @@ namespace LaunchPad.Core.Controls.Tracks
             {
                 // Uses the offset from the original click so the marker does not jump its left
                 // edge to the cursor.
-                var clickPos = e.GetPosition(Parent as Canvas);
-                Position = clickPos.X - _clickPos.X;
+                var pointerPos = e.GetPosition(Parent as Canvas);
+                Position = pointerPos.X - _clickPos.X;
                 ForcePopupUpdate();
                 e.Handled = true;
             }

@@ -203,9 +203,9 @@ namespace LaunchPad.Core.Controls.Tracks
     /// </summary>
     protected override Size MeasureOverride(Size constraint)
     {
-      Size measureOverride = base.MeasureOverride(constraint);
-      measureOverride.Width = this.AudioWidth;
-      return measureOverride;
+      Size size = base.MeasureOverride(constraint);
+      size.Width = this.AudioWidth;
+      return size;
     }
 
     private void EventPropertyChanged(object sender, PropertyChangedEventArgs e)

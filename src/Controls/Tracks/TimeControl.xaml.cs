@@ -104,9 +104,9 @@ namespace LaunchPad.Core.Controls.Tracks
         /// </summary>
         protected override Size MeasureOverride(Size constraint)
         {
-            Size measureOverride = base.MeasureOverride(constraint);
-            measureOverride.Width = this.AudioWidth;
-            return measureOverride;
+            Size size = base.MeasureOverride(constraint);
+            size.Width = this.AudioWidth;
+            return size;
         }
 
         private void AddLargeTick(TimeSpan time)

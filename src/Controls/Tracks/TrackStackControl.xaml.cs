@@ -67,7 +67,7 @@ namespace LaunchPad.Core.Controls.Tracks
 
     private void WaveViewScrollChanged(object sender, ScrollChangedEventArgs e)
     {
-      this.FindTrackScollViewer();
+      this.FindTrackScrollViewer();
       if (this._trackScrollViewer != null)
       {
         // Scrolling the waveform is mirrored onto the grid's own scroll viewer, so the tracks stay
@@ -85,7 +85,7 @@ namespace LaunchPad.Core.Controls.Tracks
     /// </summary>
     private void TrackDataGridScrollChanged(object sender, ScrollChangedEventArgs e)
     {
-      this.FindTrackScollViewer();
+      this.FindTrackScrollViewer();
       if (e.OriginalSource == this._trackScrollViewer)
       {
         this._scrollViewer.ScrollToHorizontalOffset(e.HorizontalOffset);
@@ -97,7 +97,7 @@ namespace LaunchPad.Core.Controls.Tracks
     /// Nothing is cached until the grid has items, so the lookup is retried on each call until
     /// then.
     /// </summary>
-    private void FindTrackScollViewer()
+    private void FindTrackScrollViewer()
     {
       if (this._trackScrollViewer == null)
       {
@@ -139,9 +139,9 @@ namespace LaunchPad.Core.Controls.Tracks
       {
         ((ObservableCollection<Track>)e.OldValue).CollectionChanged -= control.TracksCollectionChanged;
 
-        foreach (var effectTrack in (ObservableCollection<Track>)e.OldValue)
+        foreach (var track in (ObservableCollection<Track>)e.OldValue)
         {
-          effectTrack.PropertyChanged -= control.EffectPropertyChanged;
+          track.PropertyChanged -= control.EffectPropertyChanged;
         }
       }
 
@@ -149,9 +149,9 @@ namespace LaunchPad.Core.Controls.Tracks
       {
         collection.CollectionChanged += control.TracksCollectionChanged;
 
-        foreach (var effectTrack in collection)
+        foreach (var track in collection)
         {
-          effectTrack.PropertyChanged += control.EffectPropertyChanged;
+          track.PropertyChanged += control.EffectPropertyChanged;
         }
       }
     }
@@ -216,7 +216,7 @@ namespace LaunchPad.Core.Controls.Tracks
     {
       CueHelperMoveRoutedEventArgs args = (CueHelperMoveRoutedEventArgs)e;
 
-      this.FindTrackScollViewer();
+      this.FindTrackScrollViewer();
 
       // The guide line sits outside the grid's scrolling, so the grid's offset is subtracted. For
       // example, a time at 500 px with an offset of 120 is drawn at 380.

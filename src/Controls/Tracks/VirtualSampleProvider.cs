@@ -53,16 +53,16 @@ namespace LaunchPad.Core.Controls.Tracks
 
             // Equals widthPerSecond because a piece is one second long: 50 gives 50 pixels per
             // piece.
-            var pixelsPerMs = widthPerSecond * SnippetLength.TotalMilliseconds / 1000.0;
+            var snippetWidth = widthPerSecond * SnippetLength.TotalMilliseconds / 1000.0;
 
             // vertical channel track:
-            var ypos = new List<VirtualSnippet>(Enumerable.Repeat((VirtualSnippet)null, AudioTrack.ChannelCount));
+            var lastSnippets = new List<VirtualSnippet>(Enumerable.Repeat((VirtualSnippet)null, AudioTrack.ChannelCount));
             foreach (var snippet in snippets)
             {
                 for (int channelNo = 0; channelNo < snippet.Channels.Count; channelNo++)
                 {
                     var xpos = 0.0;
-                    var last = ypos[channelNo];
+                    var last = lastSnippets[channelNo];
                     // Each piece starts at the right edge of the last piece in its channel, so
                     // pieces with no data leave no gap.
                     if (last != null) xpos = last.Bounds.Right;
@@ -70,9 +70,9 @@ namespace LaunchPad.Core.Controls.Tracks
                     if (data != null)
                     {
                         // create a snippet; channels past the second take the brushes again in turn:
-                        var osnippet = new VirtualSnippet(xpos, pixelsPerMs, data, ChannelBrushes[channelNo % ChannelBrushes.Length]);
-                        ypos[channelNo] = osnippet;
-                        yield return osnippet;
+                        var virtualSnippet = new VirtualSnippet(xpos, snippetWidth, data, ChannelBrushes[channelNo % ChannelBrushes.Length]);
+                        lastSnippets[channelNo] = virtualSnippet;
+                        yield return virtualSnippet;
                     }
                 }
                 if (progressCallback != null) progressCallback.WorkUnitComplete();

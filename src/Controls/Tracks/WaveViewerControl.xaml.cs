@@ -372,12 +372,12 @@ namespace LaunchPad.Core.Controls.Tracks
 			{
 				// The mouse X is shifted by the scroll offset to get the content position. Clicks
 				// past the end of the audio are ignored.
-				double adjustedScroll = System.Windows.Input.Mouse.GetPosition(track).X + scroller.HorizontalOffset;
-				TimeSpan time = ConvertFromPosition(adjustedScroll);
+				double contentPosition = System.Windows.Input.Mouse.GetPosition(track).X + scroller.HorizontalOffset;
+				TimeSpan time = ConvertFromPosition(contentPosition);
 
 				if (time < AudioTrack.Length)
 				{
-					PlaybackPosition = ConvertFromPosition(System.Windows.Input.Mouse.GetPosition(track).X + scroller.HorizontalOffset); 
+					PlaybackPosition = time;
 				}
 			}
 		}
