@@ -106,10 +106,10 @@ namespace LaunchPad.Core
         {
             // Copied to a list first so removing does not change the collection while it is being
             // enumerated.
-            var cs = Products.Where(p => p.Id == id).ToList();
-            foreach (Product c in cs)
+            var matches = Products.Where(p => p.Id == id).ToList();
+            foreach (Product product in matches)
             {
-                Products.Remove(c);
+                Products.Remove(product);
             }
         }
 
