@@ -126,7 +126,7 @@ namespace LaunchPad.Core
 			TxRequest64 txRequest = new TxRequest64( address, data );
 			if (onComplete != null)
 				lock (PendingCompleteFrameActionsLock)
-					PendingCompleteFrameActions[(Int32)txRequest.FrameID] = onComplete;
+					PendingCompleteFrameActions[txRequest.FrameID] = onComplete;
 
 			_xbee.ExecuteNonQuery( txRequest );
 		}
@@ -198,11 +198,11 @@ namespace LaunchPad.Core
 				TxStatusResponse txResponse = e.Response as TxStatusResponse;
 				lock (PendingCompleteFrameActionsLock) {
 					Action<TxStatusType> onComplete;
-					if (PendingCompleteFrameActions.TryGetValue((Int32)txResponse.FrameID, out onComplete)) {
+					if (PendingCompleteFrameActions.TryGetValue(txResponse.FrameID, out onComplete)) {
 						// BeginInvoke runs the callback on the thread pool, so it never runs while
 						// the lock is held. Statuses with no registered frame ID are dropped.
 						onComplete.BeginInvoke( txResponse.Status, null, null );
-						PendingCompleteFrameActions.Remove((Int32)txResponse.FrameID);
+						PendingCompleteFrameActions.Remove(txResponse.FrameID);
 					}
 				}
 			}
