@@ -2,9 +2,11 @@
 // driver that LaunchPad.Core's XBeeIO, Node and Field use. Written from those callers and from
 // Digi's public XBee API frame format, with only the members they call. It talks to the modem
 // through two FileStreams opened on the port's path (one to read, one to write), because Mono's
-// SerialPort cannot open the pseudo-terminals this project is run and tested with.
+// SerialPort cannot open the pseudo-terminals this project is run and tested with. The reader
+// waits for input with libc's poll, so it can be stopped before the port is closed.
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace MFToolkit.Net.XBee
@@ -43,6 +45,8 @@ namespace MFToolkit.Net.XBee
         private readonly object _writeLock = new object();
         private FileStream _input;
         private FileStream _output;
+        private Thread _reader;
+        private volatile bool _closing;
 
         public XBee(string portName)
         {
@@ -68,8 +72,8 @@ namespace MFToolkit.Net.XBee
         {
             _input = new FileStream(SerialPort.PortName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             _output = new FileStream(SerialPort.PortName, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
-            var reader = new Thread(ReadFrames) { IsBackground = true, Name = "XBee " + SerialPort.PortName };
-            reader.Start(_input);
+            _reader = new Thread(ReadFrames) { IsBackground = true, Name = "XBee " + SerialPort.PortName };
+            _reader.Start(new PolledInput(_input, () => _closing));
         }
 
         /// <summary>
@@ -112,6 +116,11 @@ namespace MFToolkit.Net.XBee
 
         public void Dispose()
         {
+            // The reader stops before the port closes. Under Mono a read left waiting on a closed
+            // handle is restarted after each garbage collection, on whatever file has the number now.
+            _closing = true;
+            if (_reader != null)
+                _reader.Join();
             if (_output != null)
                 _output.Dispose();
             if (_input != null)
@@ -138,6 +147,92 @@ namespace MFToolkit.Net.XBee
             catch (ObjectDisposedException)
             {
             }
+        }
+
+        /// <summary>
+        /// The port's input, read only once poll says it has bytes; it ends when the modem closes.
+        /// </summary>
+        private sealed class PolledInput : Stream
+        {
+            private const short PollIn = 1;
+            private static readonly TimeSpan PollInterval = TimeSpan.FromMilliseconds(100);
+            private readonly FileStream _file;
+            private readonly PollFd[] _poll;
+            private readonly Func<bool> _closing;
+
+            public PolledInput(FileStream file, Func<bool> closing)
+            {
+                _file = file;
+                _closing = closing;
+                // Taking the handle leaves the stream unbuffered, so poll sees every unread byte.
+                _poll = new[] { new PollFd { Fd = (int)file.SafeFileHandle.DangerousGetHandle(), Events = PollIn } };
+            }
+
+            public override bool CanRead
+            {
+                get { return true; }
+            }
+
+            public override bool CanSeek
+            {
+                get { return false; }
+            }
+
+            public override bool CanWrite
+            {
+                get { return false; }
+            }
+
+            public override long Length
+            {
+                get { throw new NotSupportedException(); }
+            }
+
+            public override long Position
+            {
+                get { throw new NotSupportedException(); }
+                set { throw new NotSupportedException(); }
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                while (!_closing())
+                {
+                    if (poll(_poll, (UIntPtr)1, (int)PollInterval.TotalMilliseconds) > 0)
+                        return _file.Read(buffer, offset, count);
+                }
+                return 0;
+            }
+
+            public override void Flush()
+            {
+            }
+
+            public override long Seek(long offset, SeekOrigin origin)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override void SetLength(long value)
+            {
+                throw new NotSupportedException();
+            }
+
+            public override void Write(byte[] buffer, int offset, int count)
+            {
+                throw new NotSupportedException();
+            }
+
+            [StructLayout(LayoutKind.Sequential)]
+            private struct PollFd
+            {
+                public int Fd;
+                public short Events;
+                public short Revents;
+            }
+
+            [DllImport("libc")]
+            private static extern int poll([In, Out] PollFd[] fds, UIntPtr count, int timeout);
         }
     }
 
